@@ -125,7 +125,7 @@ public class GameSystem : MonoBehaviour
         if( !System.IO.Directory.Exists(Path + Condition.Folder)){
             TxtMessage.enabled = true;
             TxtMessage.text = "フォルダ（" + Condition.Folder + "）が見つかりません。";
-        }else if( !System.IO.File.Exists(Path + Condition.Folder + "\\" + Condition.Param)){
+        }else if( !System.IO.File.Exists(Path + Condition.Folder + "/" + Condition.Param)){
             TxtMessage.enabled = true;
             TxtMessage.text = "ファイル（" + Condition.Folder + "\\" + Condition.Param + "）が見つかりません。";
         }else{
@@ -332,8 +332,14 @@ public class GameSystem : MonoBehaviour
     }
 
 
+    /// <summary>
+    /// Appends one line to log.txt in the working directory, as output_data appends its rows.
+    /// </summary>
     public static void output_log(string str)
     {
+        System.IO.StreamWriter sw = new System.IO.StreamWriter("log.txt", true, System.Text.Encoding.GetEncoding("shift_jis"));
+        sw.Write(str + "\n");
+        sw.Close();
     }
 
     public static string ConvertEncoding(string src, System.Text.Encoding destEnc)
