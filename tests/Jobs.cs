@@ -9,7 +9,7 @@ using Xunit;
 /// One test a job: the program is started from example/ as a process, in a new folder holding the
 /// test's own pic/, and fed commands on standard input.
 /// </summary>
-public class Jobs
+public class Jobs : IDisposable
 {
     static readonly Encoding sjis;
     static Jobs()
@@ -19,6 +19,8 @@ public class Jobs
     }
 
     readonly string dir = Directory.CreateTempSubdirectory("board").FullName;
+
+    public void Dispose() => Directory.Delete(dir, true);
 
     /// <summary>Writes pic/: the lists, a 800x600 a.png (a PNG header is all the size needs), b.png, and a.wav, b.wav.</summary>
     void Pic(string start, Encoding encoding = null, params string[] more)

@@ -32,7 +32,8 @@ public class Rules
     public void Load_param_ignores_lines_without_equals_and_unknown_keys()
     {
         string before = Directory.GetCurrentDirectory();
-        Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("board").FullName);
+        string dir = Directory.CreateTempSubdirectory("board").FullName;
+        Directory.SetCurrentDirectory(dir);
         try
         {
             Directory.CreateDirectory("data");
@@ -46,6 +47,7 @@ public class Rules
         finally
         {
             Directory.SetCurrentDirectory(before);
+            Directory.Delete(dir, true);
         }
     }
 }
