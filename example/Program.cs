@@ -123,6 +123,7 @@ static class Program
     static void BuildMain(GameObject prefab)
     {
         GameObject rig = new GameObject("CameraRig");
+        // Tilted as well as turned, so that R has a pitch and roll to drop.
         rig.transform.rotation = new Quaternion(0.2f, 0.3f, 0.1f, 0.927f);
         Camera cam = new GameObject("Camera").AddComponent<Camera>();
         cam.transform.SetParent(rig.transform);

@@ -73,9 +73,9 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T GetComponentInParent<T>()
         {
-            for (Transform t = transform; t != null; t = t.parent)
-                if (t.GetComponent<T>() != null) return t.GetComponent<T>();
-            return default;
+            T found = default;
+            for (Transform t = transform; t != null && found == null; t = t.parent) found = t.GetComponent<T>();
+            return found;
         }
     }
 
@@ -101,7 +101,7 @@ namespace UnityEngine
         public Vector3 position
         {
             get => parent == null ? localPosition : parent.position + localPosition;
-            set => localPosition = parent == null ? value : value + -1 * parent.position;
+            set => localPosition = parent == null ? value : value - parent.position;
         }
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
@@ -129,6 +129,7 @@ namespace UnityEngine
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator *(float d, Vector3 a) => new Vector3(d * a.x, d * a.y, d * a.z);
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     }
