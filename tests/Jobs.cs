@@ -133,8 +133,8 @@ public class Jobs : IDisposable
         string output = Run("", "gaze 1", "wait 0.5", "show", "gaze", "wait 0.5", "show");
         string[] alphas = output.Split('\n').Where(l => l.StartsWith("Highlight")).Select(l => l.Substring(l.IndexOf("alpha=") + 6)).ToArray();
         Assert.Equal("0", alphas[0]);
-        Assert.True(float.Parse(alphas[1]) > 0.9f);
-        Assert.True(float.Parse(alphas[3]) < 0.1f);
+        Assert.True(float.Parse(alphas[1], System.Globalization.CultureInfo.InvariantCulture) > 0.9f);
+        Assert.True(float.Parse(alphas[3], System.Globalization.CultureInfo.InvariantCulture) < 0.1f);
     }
 
     [Fact]
