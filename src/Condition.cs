@@ -233,7 +233,7 @@ public class Condition : MonoBehaviour
             print("file not exists.");
             return;
         }
-        System.IO.StreamReader sr = new System.IO.StreamReader(fname);
+        using System.IO.StreamReader sr = new System.IO.StreamReader(fname);
 
         while(!sr.EndOfStream){
             string rStr= sr.ReadLine();

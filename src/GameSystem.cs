@@ -168,10 +168,10 @@ public class GameSystem : MonoBehaviour
         System.IO.StreamReader sr;
         {
             // Bytes are read once to guess the encoding, since lists may be UTF-8, Shift_JIS,
-            // EUC-JP, JIS or UTF-16.
+            // EUC-JP, JIS or UTF-16; UTF-8 when GetCode gives none.
             byte[] bytes = System.IO.File.ReadAllBytes(fname);
             System.Text.Encoding enc = GetCode(bytes);
-            sr = new System.IO.StreamReader(fname, enc);
+            sr = new System.IO.StreamReader(fname, enc ?? System.Text.Encoding.UTF8);
         }
 
         GameSystem.output_log("sr = " + sr);
@@ -199,6 +199,7 @@ public class GameSystem : MonoBehaviour
                 print(wk.picture + " : " + wk.sound);
             }
         }
+        sr.Close();
     }
 
 
@@ -246,11 +247,11 @@ public class GameSystem : MonoBehaviour
 
             //  load sound file
             //
-            if((wk.sound.EndsWith(".txt")) || (wk.sound.EndsWith(".TXT"))){
+            if(wk.sound != null && ((wk.sound.EndsWith(".txt")) || (wk.sound.EndsWith(".TXT")))){
                 mitayo item = pics[n].GetComponent<mitayo>();
                 item.flag_command = true;
                 item.command = wk.sound;
-            }else{
+            }else if(wk.sound != null){
                 fname = Path + Condition.Folder + "/" + wk.sound;
                 wwwTexture = new WWW(fname);
                 // Blocks the frame until the sound has loaded, so GetAudioClip sees the finished

@@ -67,7 +67,8 @@ public class Jobs : IDisposable
     [Fact]
     public void Board_start_lays_out_seven_pictures_in_rows_of_4_and_3()
     {
-        Pic(string.Concat(Enumerable.Repeat("a.png, a.wav\n", 7)));
+        // The first line names no sound: it is laid out all the same.
+        Pic("a.png\n" + string.Concat(Enumerable.Repeat("a.png, a.wav\n", 6)));
         string output = Run("", "wait 0.1", "show");
         InOrder(output, "Camera pos=(0, 0, 0) scale=(1, 1, 1) size=1.75",
             "Picture(Clone) pos=(-1.875, 0.75, 0)", "Image pos=(-1.875, 0.75, 0) scale=(1, 1, 1) texture=800x600 size=1x0.75",
