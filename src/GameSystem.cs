@@ -217,7 +217,7 @@ public class GameSystem : MonoBehaviour
 
         int n = 0;
         foreach(PicList wk in piclist){
-            pics[n] = (GameObject)Instantiate(prefab);
+            pics[n] = Instantiate(prefab);
 
             // Set before the first Update, so the new picture cannot be selected during its first
             // second; Start leaves wait alone.
@@ -240,9 +240,9 @@ public class GameSystem : MonoBehaviour
             print("rawimage -> width:" + w + " height:" + h);
             // The longer side becomes 1 and the aspect ratio is kept: 800x600 gives 1 x 0.75.
             if(w > h){
-                rimg.rectTransform.sizeDelta = new Vector2(1, (float)h/(float)w);
+                rimg.rectTransform.sizeDelta = new Vector2(1, (float)h/w);
             }else{
-                rimg.rectTransform.sizeDelta = new Vector2((float)w/(float)h, 1);
+                rimg.rectTransform.sizeDelta = new Vector2((float)w/h, 1);
             }
 
             //  load sound file
@@ -326,7 +326,6 @@ public class GameSystem : MonoBehaviour
         // The time format carries its own comma, making date and time separate columns.
         string str = datetime.ToString("yyyy/MM/dd") + "," + datetime.ToString("HH:mm:ss,") + str1 + "," + str2 + "," + str3;
 
-        System.IO.FileInfo fileInfo = new System.IO.FileInfo(fname);
         System.IO.StreamWriter sw = new System.IO.StreamWriter(fname, true, System.Text.Encoding.GetEncoding("shift_jis"));
         sw.Write(str + "\n");
         sw.Close();
