@@ -227,13 +227,13 @@ public class GameSystem : MonoBehaviour
 
             string fname = Path + Condition.Folder + "/" + wk.picture;
             print("url = " + fname);
-            WWW wwwTexture = new WWW(fname);
+            WWW www = new WWW(fname);
 
             //  change rawimage and image size
             //
             RawImage rimg = pics[n].GetComponentInChildren<RawImage>();
             if(rimg){
-                rimg.texture = wwwTexture.textureNonReadable;
+                rimg.texture = www.textureNonReadable;
             }
             int w = rimg.texture.width;
             int h = rimg.texture.height;
@@ -253,18 +253,18 @@ public class GameSystem : MonoBehaviour
                 item.command = wk.sound;
             }else if(wk.sound != null){
                 fname = Path + Condition.Folder + "/" + wk.sound;
-                wwwTexture = new WWW(fname);
+                www = new WWW(fname);
                 // Blocks the frame until the sound has loaded, so GetAudioClip sees the finished
                 // download.
                 while(true){
-                    if(wwwTexture.isDone){
+                    if(www.isDone){
                         break;
                     }
                 }
 
-                var ALClipInstance = pics[n].GetComponent<AudioSource>();
-                if(ALClipInstance){
-                    ALClipInstance.clip = wwwTexture.GetAudioClip();
+                var asrc = pics[n].GetComponent<AudioSource>();
+                if(asrc){
+                    asrc.clip = www.GetAudioClip();
                 }
 
             }
