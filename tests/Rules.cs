@@ -2,7 +2,7 @@ using System.IO;
 using System.Text;
 using Xunit;
 
-/// <summary>The rules the jobs rest on, run in-process; Condition's statics and the working folder are shared, so these run one at a time.</summary>
+/// <summary>The encoding and settings rules, run in-process; Condition's statics and the working folder are shared, so these run one at a time.</summary>
 public class Rules
 {
     static Rules() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);

@@ -6,13 +6,13 @@ using System.Text;
 using Xunit;
 
 /// <summary>
-/// One test a job: the program is started from example/ as a process, in a new folder holding the
-/// test's own pic/, and fed commands on standard input.
+/// Each test starts the program from example/ as a process, in a new folder holding the test's own
+/// pic/, and feeds it commands on standard input.
 /// </summary>
-public class Jobs : IDisposable
+public class Sessions : IDisposable
 {
     static readonly Encoding sjis;
-    static Jobs()
+    static Sessions()
     {
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         sjis = Encoding.GetEncoding("shift_jis");
